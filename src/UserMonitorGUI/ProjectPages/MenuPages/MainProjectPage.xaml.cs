@@ -41,7 +41,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
             // OnLogedIn fires.
             if (!isLoggedIn)
             {
-                var projectLogin = new ProjectLogin(projectName);
+                var projectLogin = new WpfMonitorSup.ProjectLogin(projectName);
                 projectLogin.OnLogedIn += LoadMenu;
                 projectLogin.Tag = this;
                 ContentFrame.Navigate(projectLogin);
