@@ -1,3 +1,4 @@
+using AdminMonitor.Events;
 using CarabiServerAPI;
 using System.Windows;
 
@@ -16,6 +17,7 @@ namespace WpfMonitorSup
         {
             InitializeComponent();
             this.projectName = projectName;
+            UISystemBase.ApplicationService.Instance.EventAggregator.GetEvent<ProjectLoggedIn>().Subscribe(LoggedIn);
         }
 
         private void LoggedIn(Session session) 
@@ -29,8 +31,12 @@ namespace WpfMonitorSup
 
 
 
+        /// <summary>
+        /// Prefills the sign-in form with the project name.
+        /// </summary>
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
+            UISystemBase.ApplicationService.Instance.EventAggregator.GetEvent<LoginInProject>().Publish(projectName);
         }
     }
 }

@@ -50,5 +50,13 @@ namespace UserMonitorGUI.ProjectLogin
             
         }
 
+        /// <summary>
+        /// A PasswordBox's password cannot be bound, so it is handed to the view model here.
+        /// </summary>
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((LoginProjectViewModel)DataContext).Password = PasswordBox.Password;
+        }
+
     }
 }

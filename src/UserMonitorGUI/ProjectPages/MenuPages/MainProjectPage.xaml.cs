@@ -19,6 +19,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
         private JOBPage jp;
         private ErrJournalPage ejp;
         private OpenedDocumentList openedDocs;
+        private ArchivePage archive;
 
 
         /// <summary>
@@ -102,6 +103,13 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                         openedDocs = new OpenedDocumentList(alias);
                     }
                     PagesFrame.Navigate(openedDocs);
+                    break;
+                case 4:
+                    if (archive == null)
+                    {
+                        archive = new ArchivePage(alias);
+                    }
+                    PagesFrame.Navigate(archive);
                     break;
 
                 // Index -1 from a cleared selection and any other index leave the current page as
