@@ -190,7 +190,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                               INTERVAL = JobDR["INTERVAL"].ToString(),
                               TOTAL_TIME = JobDR["TOTAL_TIME"].ToString(),
                               BROKEN = JobDR["BROKEN"].ToString(),
-                              FAILURES = (JobDR["BROKEN"].ToString() == "") ? int.Parse(JobDR["BROKEN"].ToString()) : 0
+                              FAILURES = (JobDR["FAILURES"].ToString() != "") ? int.Parse(JobDR["FAILURES"].ToString()) : 0
                           };
             ListItems = new ObservableCollection<JobItem>(objects);
             RaisePropertyChanged("ListItems");
@@ -219,7 +219,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                               INTERVAL = JobDR["INTERVAL"].ToString(),
                               TOTAL_TIME = JobDR["TOTAL_TIME"].ToString(),
                               BROKEN = JobDR["BROKEN"].ToString(),
-                              FAILURES = (JobDR["BROKEN"].ToString() == "") ? int.Parse(JobDR["BROKEN"].ToString()) : 0
+                              FAILURES = (JobDR["FAILURES"].ToString() != "") ? int.Parse(JobDR["FAILURES"].ToString()) : 0
                           };
             ListItems = new ObservableCollection<JobItem>(objects);
             RaisePropertyChanged("ListItems");
