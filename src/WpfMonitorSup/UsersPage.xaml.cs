@@ -105,7 +105,7 @@ namespace WpfMonitorSup
 
         private void TableView_RowDoubleClick(object sender, RowDoubleClickEventArgs e)
         {
-            
+            ActiveSessionsVM.ItemViewCommand.Execute(null);
         }
 
         /// <summary>

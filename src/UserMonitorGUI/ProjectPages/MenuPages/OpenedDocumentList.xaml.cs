@@ -57,7 +57,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
         }
         private void TableView_RowDoubleClick(object sender, DevExpress.Xpf.Grid.RowDoubleClickEventArgs e)
         {
-
+            DocumentListVM.ItemViewCommand.Execute(null);
         }
 
         private void DocumentActivityCloseDetails()

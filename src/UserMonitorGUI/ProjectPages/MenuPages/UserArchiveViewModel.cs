@@ -84,9 +84,9 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
 
     void GotArchive(string QueryName, QueryParamList OutParams)
     {
-      // Takes the first output parameter by position, not by name. Items raises no change notice,
-      // so a bound view does not learn of the new table.
+      // Takes the first output parameter by position, not by name.
       Items = OutParams.Params[0].GetDataTable();
+      RaisePropertyChanged("Items");
     }
 
     /// <summary>

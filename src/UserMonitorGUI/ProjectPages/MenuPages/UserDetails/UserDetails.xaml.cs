@@ -41,9 +41,12 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.UserDetails
       OnCloseDetails?.Invoke();
     }
 
+    /// <summary>
+    /// A press inside the details stops here, so the page under them does not close them.
+    /// </summary>
     private void Grid_MouseDown(object sender, MouseButtonEventArgs e)
     {
-
+      e.Handled = true;
     }
   }
 }
