@@ -22,7 +22,7 @@ namespace ServerStandIn
 
         readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
 
-        public ApplicationServer(string dataFile)
+        ApplicationServer(string dataFile)
         {
             if (File.Exists(dataFile))
                 Data.ReadXml(dataFile);
