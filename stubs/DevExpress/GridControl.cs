@@ -55,7 +55,11 @@ namespace DevExpress.Xpf.Grid
             grid.MouseDoubleClick += (s, e) =>
             {
                 if (view != null && ItemsControl.ContainerFromElement(grid, e.OriginalSource as DependencyObject) is DataGridRow)
+                {
+                    // The press is used up by the double-click, as the real grid does, so it goes no further up.
+                    e.Handled = true;
                     view.RaiseRowDoubleClick(new RowDoubleClickEventArgs());
+                }
             };
             CommandManager.AddPreviewExecutedHandler(grid, (s, e) =>
             {
