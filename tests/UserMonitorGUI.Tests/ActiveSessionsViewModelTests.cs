@@ -28,6 +28,16 @@ namespace UserMonitorGUI.Tests
         }
 
         [Fact]
+        public void ListsNothingFromAConnectionThatIsNotSignedIn()
+        {
+            AddSession(1, "ivanov", today.AddHours(9));
+
+            var vm = new ActiveSessionsViewModel("signed-out");
+
+            Assert.Empty(vm.TreeItems);
+        }
+
+        [Fact]
         public void SearchStringNarrowsTheListAndTakesWildcardsAndQuotesLiterally()
         {
             AddSession(1, "oneil", today, lastName: "O'Neil", clientInfo: "100% load");

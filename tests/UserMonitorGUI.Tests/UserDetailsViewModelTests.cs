@@ -9,6 +9,7 @@ namespace UserMonitorGUI.Tests
     public class UserDetailsViewModelTests : SignedInTest
     {
         UserDetailsViewModel vm;
+        UserSession shown;
 
         public UserDetailsViewModelTests()
         {
@@ -20,7 +21,7 @@ namespace UserMonitorGUI.Tests
 
             // The session page hands the selected session to the details.
             var sessions = new ActiveSessionsViewModel(alias);
-            sessions.OnViewUserDetails += session => vm = new UserDetailsViewModel(alias, session);
+            sessions.OnViewUserDetails += session => { shown = session; vm = new UserDetailsViewModel(alias, session); };
             sessions.SelectedItems.Add(sessions.TreeItems[0]);
             sessions.ItemViewCommand.Execute(null);
         }
@@ -40,6 +41,14 @@ namespace UserMonitorGUI.Tests
         public void ListsTheUsersEventsInTheRange()
         {
             Assert.Equal(new[] { 1, 2 }, Ids());
+        }
+
+        [Fact]
+        public void ListsNothingFromAConnectionThatIsNotSignedIn()
+        {
+            vm = new UserDetailsViewModel("signed-out", shown);
+
+            Assert.Empty(vm.ListItems);
         }
 
         [Fact]

@@ -134,7 +134,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                                         new QueryParam("date_to",FinishDate.ToString())),
                                     100,
                                     queryTaskListener);
-            DesktopCore.CoreService.StartTask(ActiveUsersTsk);
+            DesktopCore.CoreService.StartTask(ActiveUsersTsk, alias);
         }
 
         public ICommand ItemCloseCommand { get; }
@@ -381,7 +381,6 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                             new QueryParam("date_to", FinishDate.ToString())),
                         1000,
                         JournalListener);
-            // Unlike the session list query, this one is started with the connection alias.
             DesktopCore.CoreService.StartTask(JournalTsk,alias);
         }
 

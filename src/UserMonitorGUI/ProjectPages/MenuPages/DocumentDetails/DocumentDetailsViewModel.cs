@@ -118,7 +118,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.DocumentDetails
             // Dates are sent as DateTime.ToString() output, so their format follows the current
             // culture. Each call replaces ActiveUsersTsk.
             ActiveUsersTsk = new CarabiServerAPI.SystemTasks.QueryTask("MON_GET_DOC_EVENT_LOG", new CarabiServerAPI.SystemTasks.QueryParamList(new QueryParam[] { new QueryParam("doc_id", this.doc_id.ToString()), new QueryParam("date_from", StartDate.ToString()), new QueryParam("date_to", FinishDate.ToString()) }), 100, queryTaskListener);
-            CoreService.StartTask(ActiveUsersTsk);
+            CoreService.StartTask(ActiveUsersTsk, alias);
 
         }
 

@@ -175,8 +175,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.UserDetails
           new QueryParam("user_id", user_id.ToString()),
           new QueryParam("date_from", StartDate.ToString()),
           new QueryParam("date_to", FinishDate.ToString())), 100, queryTaskListener);
-      // Started without an alias, unlike the other views' queries.
-      CoreService.StartTask(ActiveUsersTsk);
+      CoreService.StartTask(ActiveUsersTsk, alias);
     }
 
     void GetUsers(string QueryName, QueryParamList outParam)
