@@ -51,6 +51,8 @@ namespace UserMonitorGUI.Tests
             Assert.Equal(new[] { "1" }, Sids(vm));
             vm.SearchString = "O'N";
             Assert.Equal(new[] { "1" }, Sids(vm));
+            vm.GetData();
+            Assert.Equal(new[] { "1" }, Sids(vm));
             vm.SearchString = "";
             Assert.Equal(new[] { "1", "2", "3" }, Sids(vm));
         }

@@ -37,6 +37,8 @@ namespace UserMonitorGUI.Tests
             Assert.Equal(new long[] { 11 }, Ids(vm));
             vm.SearchString = "deadlock";
             Assert.Equal(new long[] { 12 }, Ids(vm));
+            vm.StartDate = DateTime.Today.AddDays(-2);
+            Assert.Equal(new long[] { 12 }, Ids(vm));
         }
     }
 }

@@ -58,6 +58,9 @@ namespace UserMonitorGUI.Tests
             Assert.Equal(new[] { 2 }, Ids());
             vm.SearchString = "4001";
             Assert.Equal(new[] { 1 }, Ids());
+            vm.SearchString = "Открытие";
+            vm.StartDate = DateTime.Today.AddDays(-3);
+            Assert.Equal(new[] { 1, 3 }, Ids());
         }
     }
 }

@@ -176,6 +176,9 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
             if (usrs == null)
                 return;
             GetList();
+            // A search already typed narrows the new rows too.
+            if (!string.IsNullOrEmpty(SearchString))
+                SearchObjects();
         }
 
         private void GetList()
@@ -408,6 +411,9 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                           };
             ItemList = new ObservableCollection<ErrorJournalItem>(objects);
             RaisePropertyChanged("ItemList");
+            // A search already typed narrows the new rows too.
+            if (!string.IsNullOrEmpty(SearchString))
+                SearchObjects();
         }
 
         private void SearchObjects()

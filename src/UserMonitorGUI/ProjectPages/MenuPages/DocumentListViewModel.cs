@@ -276,6 +276,11 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
       // notice below.
       ItemList = new ObservableCollection<DocumentItem>(itms);
       RaisePropertyChanged("ItemList");
+      // A search already typed narrows the new rows too.
+      if (!string.IsNullOrEmpty(SearchString))
+      {
+        SearchObjects();
+      }
     }
 
     /// <summary>
@@ -342,8 +347,8 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                     ", filterValue);
       }
 
-      // Sets the filter on the table's shared DefaultView; the next server result builds ItemList
-      // from all rows of the new table.
+      // Sets the filter on the table's shared DefaultView; the next server result is filtered
+      // again.
       dv.RowFilter = sql;
       var itms = from DataRowView dr in dv.Cast<DataRowView>().ToList().Select(row => row).AsEnumerable()
                  select new DocumentItem()

@@ -194,6 +194,9 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                           };
             ListItems = new ObservableCollection<JobItem>(objects);
             RaisePropertyChanged("ListItems");
+            // A search already typed narrows the new rows too.
+            if (!string.IsNullOrEmpty(SearchString))
+                SearchObjects();
         }
         private void SearchObjects()
         {

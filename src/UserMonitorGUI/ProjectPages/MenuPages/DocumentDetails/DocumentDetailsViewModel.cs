@@ -132,6 +132,8 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.DocumentDetails
 
             if (usrs == null) return;
             GetList();
+            // A search already typed narrows the new rows too.
+            if (!string.IsNullOrEmpty(SearchString)) SearchObjects();
 
         }
 

@@ -188,6 +188,11 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.UserDetails
         return;
       }
       GetList();
+      // A search already typed narrows the new rows too.
+      if (!string.IsNullOrEmpty(SearchString))
+      {
+        SearchObjects();
+      }
     }
 
     /// <summary>
