@@ -104,18 +104,22 @@ namespace UserMonitorGUI.Tests
         }
 
         [Fact]
-        public void WorkTimeCountsFromLogonAfterATick()
+        public void WorkTimeCountsFromLogonAfterATickUntilTheListIsReloaded()
         {
             DateTime now = DateTime.Now;
             DateTime logon = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second)
                 .AddDays(-1).AddHours(-2).AddMinutes(-3);
             AddSession(1, "ivanov", logon);
-            UserSession session = new ActiveSessionsViewModel(alias).TreeItems.Single();
+            var vm = new ActiveSessionsViewModel(alias);
+            UserSession session = vm.TreeItems.Single();
             var ticked = new ManualResetEventSlim();
             session.PropertyChanged += (s, e) => ticked.Set();
 
             Assert.True(ticked.Wait(5000));
             Assert.Matches(new Regex(@"^1 д 02 ч 03 м \d\d с$"), session.WORK_TIME);
+            vm.GetData();
+            ticked.Reset();
+            Assert.False(ticked.Wait(1500));
         }
     }
 }

@@ -157,6 +157,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
             // The row is removed locally at once, without waiting for the server; a later refresh
             // shows the server's real state.
             TreeItems.Remove(UserDataRow);
+            UserDataRow.Dispose();
         }
 
         void _ItemViewCommand()
@@ -202,6 +203,9 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                                   CLIENT_INFO = UserDR["CLIENT_INFO"].ToString(),
                                   ULOG_ID = int.Parse(UserDR["ULOG_ID"].ToString())
                               };
+            // The rows replaced stop counting their work time.
+            foreach (UserSession old in TreeItems)
+                old.Dispose();
             // The collection is replaced rather than refilled, so the view only sees it through
             // the property-changed notification that follows.
             TreeItems = new ObservableCollection<UserSession>(objects);
@@ -247,6 +251,9 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                               CLIENT_INFO = UserDR["CLIENT_INFO"].ToString(),
                               ULOG_ID = int.Parse(UserDR["ULOG_ID"].ToString())
                           };
+            // The rows replaced stop counting their work time.
+            foreach (UserSession old in TreeItems)
+                old.Dispose();
             TreeItems = new ObservableCollection<UserSession>(objects);
             RaisePropertyChanged("TreeItems");
         }

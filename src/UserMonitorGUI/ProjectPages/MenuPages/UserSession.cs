@@ -8,7 +8,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
     /// <summary>
     /// One session row; it counts its own time on the grid since logon.
     /// </summary>
-    public class UserSession : BindableBase
+    public class UserSession : BindableBase, IDisposable
     {
         public string DATE_LOGON { get; set; }
         public string DATE_LOGOFF { get; set; }              
@@ -56,12 +56,20 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
         public UserSession()
         {
             Items = new ObservableCollection<UserSession>();
-            // Ticks every 1000 ms from the moment the row is created and never stops, on a
+            // Ticks every 1000 ms from the moment the row is created until it is disposed, on a
             // thread-pool thread rather than the UI thread.
             WorkingTimeTick = new Timer(1000);
             WorkingTimeTick.Elapsed += Tick;
             WorkingTimeTick.AutoReset = true;
             WorkingTimeTick.Enabled = true;
+        }
+
+        /// <summary>
+        /// Stops the work time clock of a row that the list no longer shows.
+        /// </summary>
+        public void Dispose()
+        {
+            WorkingTimeTick.Dispose();
         }
 
         private void Tick(object source, ElapsedEventArgs e) 
