@@ -43,16 +43,16 @@ namespace UserMonitorGUI.Helpers
         /// <param name="e">Данные события</param>
         private static void OnEnterKeyCommandChanged(DependencyObject target, DependencyPropertyChangedEventArgs e)
         {
-            // The command is captured when the property changes. If it is null, pressing Enter
-            // throws, and CanExecute is never checked.
-            ICommand command = (ICommand)e.NewValue;
+            // The handler is added once, when the first command is set, and runs the command that
+            // the property holds when Enter is pressed. If it is null, pressing Enter throws, and
+            // CanExecute is never checked.
+            if (e.OldValue != null)
+                return;
 
             FrameworkElement element = (FrameworkElement)target;
             // The target must be a Control, or the cast throws.
             Control control = (Control)target;
 
-            // Each change of the property adds another handler and none is removed, so a repeated
-            // assignment runs the command more than once.
             control.KeyDown += (s, args) =>
             {
                 if (args.Key == Key.Return)
@@ -62,7 +62,7 @@ namespace UserMonitorGUI.Helpers
                     // and the update is skipped.
                     BindingExpression prp = control.GetBindingExpression(TextBox.TextProperty);
                     prp?.UpdateSource();
-                    command.Execute(null);
+                    GetEnterKeyCommand(control).Execute(null);
                 }
             };
         }
