@@ -258,6 +258,8 @@ namespace UserMonitorGUI.ProjectLogin
         private void Init(string projectName = "")
         {
             ProjectName = projectName;
+            // Cleared first, so that a flag still true from an earlier request focuses its box again.
+            IsLoginFocused = IsPasswordFocused = IsProjectFocused = false;
 
             if (Login == "" || Login == null)
             {
