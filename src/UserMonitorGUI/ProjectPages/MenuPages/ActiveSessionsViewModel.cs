@@ -176,9 +176,10 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
             usrs = ActiveUsersTsk.OutParamList?.GetParamByName("RESULT").GetDataTable();
             if (usrs == null)
                 return;
-            GetList();
             // A search already typed narrows the new rows too.
-            if (!string.IsNullOrEmpty(SearchString))
+            if (string.IsNullOrEmpty(SearchString))
+                GetList();
+            else
                 SearchObjects();
         }
 
@@ -408,6 +409,12 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
         {
             // ID, SID and ERROR_DATE must parse; one bad row throws and leaves ItemList as it was.
             data = OutParams.GetParamByName("RESULT").GetDataTable();
+            // A search already typed narrows the new rows too.
+            if (!string.IsNullOrEmpty(SearchString))
+            {
+                SearchObjects();
+                return;
+            }
             var objects = from ErrDR in data.AsEnumerable()
                           select new ErrorJournalItem
                           {
@@ -418,9 +425,6 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                           };
             ItemList = new ObservableCollection<ErrorJournalItem>(objects);
             RaisePropertyChanged("ItemList");
-            // A search already typed narrows the new rows too.
-            if (!string.IsNullOrEmpty(SearchString))
-                SearchObjects();
         }
 
         private void SearchObjects()

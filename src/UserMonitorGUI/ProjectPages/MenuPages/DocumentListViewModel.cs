@@ -262,6 +262,12 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
     void OpenedDocsTaskSuccess(string QueryName, QueryParamList OutParams)
     {
       data = OutParams.GetParamByName("RESULT").GetDataTable();
+      // A search already typed narrows the new rows too.
+      if (!string.IsNullOrEmpty(SearchString))
+      {
+        SearchObjects();
+        return;
+      }
       var itms = from DataRow dr in data.AsEnumerable()
                  select new DocumentItem()
                  {
@@ -276,11 +282,6 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
       // notice below.
       ItemList = new ObservableCollection<DocumentItem>(itms);
       RaisePropertyChanged("ItemList");
-      // A search already typed narrows the new rows too.
-      if (!string.IsNullOrEmpty(SearchString))
-      {
-        SearchObjects();
-      }
     }
 
     /// <summary>

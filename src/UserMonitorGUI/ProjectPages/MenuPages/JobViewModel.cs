@@ -178,6 +178,12 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
             // The result parameter is looked up as "result" in lowercase here, while the other
             // pages use "RESULT".
             data = OutParams.GetParamByName("result").GetDataTable();
+            // A search already typed narrows the new rows too.
+            if (!string.IsNullOrEmpty(SearchString))
+            {
+                SearchObjects();
+                return;
+            }
             var objects = from JobDR in data.AsEnumerable()
                           select new JobItem
                           {
@@ -194,9 +200,6 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                           };
             ListItems = new ObservableCollection<JobItem>(objects);
             RaisePropertyChanged("ListItems");
-            // A search already typed narrows the new rows too.
-            if (!string.IsNullOrEmpty(SearchString))
-                SearchObjects();
         }
         private void SearchObjects()
         {

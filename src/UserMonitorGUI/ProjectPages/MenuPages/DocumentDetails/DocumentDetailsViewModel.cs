@@ -131,9 +131,9 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.DocumentDetails
             usrs = ActiveUsersTsk.OutParamList?.GetParamByName("res").GetDataTable();
 
             if (usrs == null) return;
-            GetList();
             // A search already typed narrows the new rows too.
-            if (!string.IsNullOrEmpty(SearchString)) SearchObjects();
+            if (string.IsNullOrEmpty(SearchString)) GetList();
+            else SearchObjects();
 
         }
 

@@ -187,9 +187,12 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.UserDetails
       {
         return;
       }
-      GetList();
       // A search already typed narrows the new rows too.
-      if (!string.IsNullOrEmpty(SearchString))
+      if (string.IsNullOrEmpty(SearchString))
+      {
+        GetList();
+      }
+      else
       {
         SearchObjects();
       }
