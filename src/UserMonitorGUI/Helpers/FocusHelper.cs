@@ -4,10 +4,6 @@ using System.Windows.Threading;
 
 namespace UserMonitorGUI.Helpers
 {
-    using System;
-    using System.Windows;
-    using System.Windows.Threading;
-
     /// <summary>
     /// Вспомогательный класс установки фокуса
     /// </summary>

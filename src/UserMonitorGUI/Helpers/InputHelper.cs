@@ -49,7 +49,6 @@ namespace UserMonitorGUI.Helpers
             if (e.OldValue != null)
                 return;
 
-            FrameworkElement element = (FrameworkElement)target;
             // The target must be a Control, or the cast throws.
             Control control = (Control)target;
 
@@ -60,8 +59,8 @@ namespace UserMonitorGUI.Helpers
                     // Pushes the typed text to its source first in case the Text binding has not
                     // updated yet. A PasswordBox has no Text binding, so the expression is null
                     // and the update is skipped.
-                    BindingExpression prp = control.GetBindingExpression(TextBox.TextProperty);
-                    prp?.UpdateSource();
+                    BindingExpression textBinding = control.GetBindingExpression(TextBox.TextProperty);
+                    textBinding?.UpdateSource();
                     GetEnterKeyCommand(control).Execute(null);
                 }
             };
