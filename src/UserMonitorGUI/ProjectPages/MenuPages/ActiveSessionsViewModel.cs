@@ -234,8 +234,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                   (CLIENT_INFO like '%{searchValue}%')
                     ";
 
-            var objects = from row in view.Cast<System.Data.DataRowView>().ToList().Select(row => row)
-                          select row into UserDR
+            var objects = from UserDR in view.Cast<System.Data.DataRowView>()
                           select new UserSession
                           {
                               SERVERSID = UserDR["SERVERSID"].ToString(),
@@ -451,8 +450,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
 
             view.RowFilter = row_filter;
 
-            var objects = from row in view.Cast<System.Data.DataRowView>().ToList().Select(row => row)
-                          select row into ErrDR
+            var objects = from ErrDR in view.Cast<System.Data.DataRowView>()
                           select new ErrorJournalItem
                           {
                               ID = long.Parse(ErrDR["ID"].ToString()),

@@ -268,7 +268,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
         SearchObjects();
         return;
       }
-      var itms = from DataRow dr in data.AsEnumerable()
+      var itms = from dr in data.AsEnumerable()
                  select new DocumentItem()
                  {
                    doc_id = Int64.Parse(dr["DOC_ID"].ToString()),
@@ -351,7 +351,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
       // Sets the filter on the table's shared DefaultView; the next server result is filtered
       // again.
       dv.RowFilter = sql;
-      var itms = from DataRowView dr in dv.Cast<DataRowView>().ToList().Select(row => row).AsEnumerable()
+      var itms = from dr in dv.Cast<DataRowView>()
                  select new DocumentItem()
                  {
                    doc_id = Int64.Parse(dr["DOC_ID"].ToString()),

@@ -212,8 +212,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                   (WHAT like '%{searchValue}%') 
                     ";
 
-            var objects = from row in view.Cast<System.Data.DataRowView>().ToList().Select(row => row)
-                          select row into JobDR
+            var objects = from JobDR in view.Cast<System.Data.DataRowView>()
                           select new JobItem
                           {
                               JOB = JobDR["JOB"].ToString(),

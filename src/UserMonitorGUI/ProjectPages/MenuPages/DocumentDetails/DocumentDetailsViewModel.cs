@@ -196,11 +196,8 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.DocumentDetails
 
             view.RowFilter = filter;
 
-            var s = from row in view.Cast<System.Data.DataRowView>().ToList().Select(row => row)
-                    select row;
-
             // This must map the same columns as GetList, so keep the two in step.
-            var li_res = from UserDR in s.AsEnumerable()
+            var li_res = from UserDR in view.Cast<System.Data.DataRowView>()
                          select new DocumentDetailItem()
                          {
                              SID = int.Parse(UserDR["SID"].ToString()),

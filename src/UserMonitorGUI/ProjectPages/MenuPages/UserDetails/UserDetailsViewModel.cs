@@ -204,7 +204,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.UserDetails
     /// </summary>
     void GetList()
     {
-      var itms = from DataRow UserDR in usrs.AsEnumerable()
+      var itms = from UserDR in usrs.AsEnumerable()
                  select new UserDetailItem()
                  {
                    SID = Int32.Parse(UserDR["SID"].ToString()),
@@ -278,7 +278,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.UserDetails
       }
 
       dv.RowFilter = sql;
-      var itms = from DataRowView UserDR in dv.Cast<DataRowView>().ToList().Select(row => row).AsEnumerable()
+      var itms = from UserDR in dv.Cast<DataRowView>()
                  select new UserDetailItem()
                  {
                    SID = Int32.Parse(UserDR["SID"].ToString()),
