@@ -14,14 +14,14 @@ namespace WpfMonitorSup
         {
             InitializeComponent();
             jobVM = new JobViewModel(alias);
-            jobVM.OnActivity += ActiveSessionsVMActivity;
+            jobVM.OnActivity += JobVMActivity;
             DataContext = jobVM;
         }
 
         /// <summary>
         /// Forwards the view model's activity flag unchanged; true means a load is in progress.
         /// </summary>
-        private void ActiveSessionsVMActivity(bool activity)
+        private void JobVMActivity(bool activity)
         {
             SetLoading(activity);
         }

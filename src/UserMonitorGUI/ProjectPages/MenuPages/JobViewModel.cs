@@ -268,12 +268,12 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
 
             // Sends MON_JOB_STOP for the first selected job; the list reloads once the command
             // finishes.
-            QueryTask MonJobListTask = new QueryTask("MON_JOB_STOP",
+            QueryTask MonJobStopTask = new QueryTask("MON_JOB_STOP",
                                         new QueryParamList(
                                             new QueryParam("job", item.JOB)),
                                         1,
                                         JobCommandListener);
-            DesktopCore.CoreService.StartTask(MonJobListTask, alias);
+            DesktopCore.CoreService.StartTask(MonJobStopTask, alias);
         }
 
         private void _StopCommand()
@@ -282,12 +282,12 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
                 return;
             JobItem item = SelectedItems[0];
 
-            QueryTask MonJobListTask = new QueryTask("MON_JOB_REMOVE",
+            QueryTask MonJobRemoveTask = new QueryTask("MON_JOB_REMOVE",
                                         new QueryParamList(
                                             new QueryParam("job", item.JOB)),
                                         1,
                                         JobCommandListener);
-            DesktopCore.CoreService.StartTask(MonJobListTask, alias);
+            DesktopCore.CoreService.StartTask(MonJobRemoveTask, alias);
             // Removed locally right away; the reload from JobCommandFinished then shows what the
             // server holds.
             ListItems.Remove(item);
