@@ -61,7 +61,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.DocumentDetails
             {
                 _searchString = value;
                 RaisePropertyChanged("SearchString");
-                // Before the first result arrives, usrs is null and the search does nothing.
+                // Before the first result arrives, eventLog is null and the search does nothing.
                 SearchObjects();
             }
         }
@@ -93,7 +93,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.DocumentDetails
 
             // The handlers are attached before the first GetData so that the first query's start,
             // success and finish are all seen.
-            queryTaskListener.OnQueryTaskSuccess += GetUsers;
+            queryTaskListener.OnQueryTaskSuccess += GotEventLog;
             queryTaskListener.OnTaskStart += QueryTaskStart;
             queryTaskListener.OnTaskFinished += QueryTaskFinished;
 
@@ -110,27 +110,27 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.DocumentDetails
             OnActivity?.Invoke(true);
         }
 
-        CarabiServerAPI.SystemTasks.QueryTask ActiveUsersTsk;
+        CarabiServerAPI.SystemTasks.QueryTask EventLogTsk;
 
         public void GetData()
         {
             
             // Dates are sent as DateTime.ToString() output, so their format follows the current
-            // culture. Each call replaces ActiveUsersTsk.
-            ActiveUsersTsk = new CarabiServerAPI.SystemTasks.QueryTask("MON_GET_DOC_EVENT_LOG", new CarabiServerAPI.SystemTasks.QueryParamList(new QueryParam[] { new QueryParam("doc_id", this.doc_id.ToString()), new QueryParam("date_from", StartDate.ToString()), new QueryParam("date_to", FinishDate.ToString()) }), 100, queryTaskListener);
-            CoreService.StartTask(ActiveUsersTsk, alias);
+            // culture. Each call replaces EventLogTsk.
+            EventLogTsk = new CarabiServerAPI.SystemTasks.QueryTask("MON_GET_DOC_EVENT_LOG", new CarabiServerAPI.SystemTasks.QueryParamList(new QueryParam[] { new QueryParam("doc_id", this.doc_id.ToString()), new QueryParam("date_from", StartDate.ToString()), new QueryParam("date_to", FinishDate.ToString()) }), 100, queryTaskListener);
+            CoreService.StartTask(EventLogTsk, alias);
 
         }
 
-        System.Data.DataTable usrs = null;
-        private void GetUsers(string QueryName, QueryParamList outParam)
+        System.Data.DataTable eventLog = null;
+        private void GotEventLog(string QueryName, QueryParamList outParam)
         {
-            // The table is read from ActiveUsersTsk, the most recently started task, not from
-            // outParam. If there is no output list, usrs becomes null, ListItems keeps its old
+            // The table is read from EventLogTsk, the most recently started task, not from
+            // outParam. If there is no output list, eventLog becomes null, ListItems keeps its old
             // rows and search stops working.
-            usrs = ActiveUsersTsk.OutParamList?.GetParamByName("res").GetDataTable();
+            eventLog = EventLogTsk.OutParamList?.GetParamByName("res").GetDataTable();
 
-            if (usrs == null) return;
+            if (eventLog == null) return;
             // A search already typed narrows the new rows too.
             if (string.IsNullOrEmpty(SearchString)) GetList();
             else SearchObjects();
@@ -141,7 +141,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.DocumentDetails
         {
             // Numeric columns are parsed from their text. A DBNull or non-numeric value throws
             // FormatException.
-            var li_res = from UserDR in usrs.AsEnumerable()
+            var li_res = from UserDR in eventLog.AsEnumerable()
                          select new DocumentDetailItem()
                          {
                              SID = int.Parse(UserDR["SID"].ToString()),
@@ -166,9 +166,9 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.DocumentDetails
 
         private void SearchObjects()
         {
-            if (usrs == null) return;
+            if (eventLog == null) return;
 
-            System.Data.DataView view = usrs.DefaultView;
+            System.Data.DataView view = eventLog.DefaultView;
 
             // Brackets, * and % are wrapped in brackets so LIKE matches them literally, and quotes
             // are doubled to keep the string literal closed. For example, "50%" becomes "50[%]"

@@ -136,7 +136,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.UserDetails
 
     QueryTaskListener queryTaskListener = new QueryTaskListener();
     int user_id = 0;
-    QueryTask ActiveUsersTsk;
+    QueryTask EventLogTsk;
     string alias;
     public UserDetailsViewModel(string alias, UserSession userSession)
     {
@@ -151,7 +151,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.UserDetails
       user_id = Int32.Parse(userSession.CT_ITEM_ID);
       UserDisplayName = string.Format("Активность - {0} ({1})", userSession.LOGIN, userSession.FULLNAME);
 
-      queryTaskListener.OnQueryTaskSuccess += GetUsers;
+      queryTaskListener.OnQueryTaskSuccess += GotEventLog;
       queryTaskListener.OnTaskStart += QueryTaskStart;
       queryTaskListener.OnTaskFinished += QueryTaskFinished;
       GetData();
@@ -167,23 +167,23 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.UserDetails
       OnActivity?.Invoke(true);
     }
 
-    DataTable usrs;
+    DataTable eventLog;
     public void GetData()
     {
-      ActiveUsersTsk = new QueryTask("MON_GET_USER_EVENT_LOG",
+      EventLogTsk = new QueryTask("MON_GET_USER_EVENT_LOG",
         new QueryParamList(
           new QueryParam("user_id", user_id.ToString()),
           new QueryParam("date_from", StartDate.ToString()),
           new QueryParam("date_to", FinishDate.ToString())), 100, queryTaskListener);
-      CoreService.StartTask(ActiveUsersTsk, alias);
+      CoreService.StartTask(EventLogTsk, alias);
     }
 
-    void GetUsers(string QueryName, QueryParamList outParam)
+    void GotEventLog(string QueryName, QueryParamList outParam)
     {
-      // Reads the result from the task held in ActiveUsersTsk, not from outParam. A missing "res"
+      // Reads the result from the task held in EventLogTsk, not from outParam. A missing "res"
       // parameter returns before GetList, leaving the last list in place.
-      usrs = ActiveUsersTsk.OutParamList?.GetParamByName("res").GetDataTable();
-      if (usrs == null)
+      eventLog = EventLogTsk.OutParamList?.GetParamByName("res").GetDataTable();
+      if (eventLog == null)
       {
         return;
       }
@@ -204,7 +204,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.UserDetails
     /// </summary>
     void GetList()
     {
-      var itms = from UserDR in usrs.AsEnumerable()
+      var itms = from UserDR in eventLog.AsEnumerable()
                  select new UserDetailItem()
                  {
                    SID = Int32.Parse(UserDR["SID"].ToString()),
@@ -254,12 +254,12 @@ namespace UserMonitorGUI.ProjectPages.MenuPages.UserDetails
     /// </summary>
     void SearchObjects()
     {
-      if (usrs == null)
+      if (eventLog == null)
       {
         return;
       }
 
-      DataView dv = usrs.DefaultView;
+      DataView dv = eventLog.DefaultView;
       string filterValue = EscapeFilterValue(SearchString);
       string sql = string.Format(@"
                   (ACTION_NAME like '%{0}%') or 
