@@ -89,9 +89,9 @@ namespace WpfMonitorSup
         /// True shows both date pickers, false hides them; they keep their layout space while
         /// hidden.
         /// </summary>
-        private void ToggleSwitched(bool vl) 
+        private void ToggleSwitched(bool isArchive) 
         {
-            if (vl)
+            if (isArchive)
             {
                 dateStart.Visibility = Visibility.Visible;
                 dateEnd.Visibility = Visibility.Visible;
