@@ -36,8 +36,7 @@ namespace WpfMonitorSup
         /// </summary>
         private void ViewUserDetails(UserSession userSession)
         {
-            var blureffect = new BlurEffect() { Radius = 15 };
-            Controls.Effect = blureffect;
+            Controls.Effect = new BlurEffect() { Radius = 15 };
             Controls.IsEnabled = false;
             // The model is set before the overlay is made visible, so it never shows the previous
             // session's data.

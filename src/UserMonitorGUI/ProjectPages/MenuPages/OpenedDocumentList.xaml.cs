@@ -30,9 +30,7 @@ namespace UserMonitorGUI.ProjectPages.MenuPages
 
         private void ViewDocumentDetails(DocumentItem documentItem)
         {
-            BlurEffect myBlurEffect = new BlurEffect();
-            myBlurEffect.Radius = 15;
-            MainGrid.Effect = myBlurEffect;
+            MainGrid.Effect = new BlurEffect() { Radius = 15 };
             // The grid is disabled so it takes no input while the details panel covers it.
             MainGrid.IsEnabled = false;
             DocumentActivityDetails.SetModel(alias, documentItem);
