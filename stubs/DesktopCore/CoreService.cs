@@ -19,14 +19,6 @@ namespace DesktopCore
         }
 
         /// <summary>
-        /// Runs the task in the current session.
-        /// </summary>
-        public static void StartTask(QueryTask task)
-        {
-            ApplicationServer.Instance.Run(task, ApplicationServer.Instance.CurrentSession?.SessionAlias);
-        }
-
-        /// <summary>
         /// Runs the task in the session with that alias.
         /// </summary>
         public static void StartTask(QueryTask task, string alias)

@@ -34,11 +34,8 @@ namespace ServerStandIn
         /// </summary>
         public DataSet Data { get; } = new DataSet("MonitorData");
 
-        public Session CurrentSession { get; private set; }
-
         /// <summary>
-        /// A user whose login, password and project match gets a session with a new alias, which
-        /// becomes the current one.
+        /// A user whose login, password and project match gets a session with a new alias.
         /// </summary>
         public void Login(Session session, LoginListener listener)
         {
@@ -57,7 +54,6 @@ namespace ServerStandIn
             {
                 session.SessionAlias = Guid.NewGuid().ToString("N");
                 sessions.Add(session.SessionAlias, session);
-                CurrentSession = session;
                 listener.LoggedIn(session);
             }
             listener.TaskFinished();
